@@ -1,0 +1,42 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class SlideBehaviour : MonoBehaviour
+{
+
+    private Animator anim;
+
+    // Start is called before the first frame update
+    void Start()
+    {
+        anim = GetComponent<Animator>();
+    }
+
+    /// <summary>
+    /// On the first enable this runs before Start, so anim is still null and nothing plays.
+    /// </summary>
+    public void OnEnable() {
+        SlideIn();
+    }
+
+    public void SlideIn() {
+        if (anim)
+            anim.Play("SlideInAnimation");
+    }
+
+    public void SlideOut() {
+        if (anim)
+            StartCoroutine(AnimationRoutine());
+    }
+
+    /// <summary>
+    /// The 0.5 s wait lets the slide-out finish before the parent is hidden; this object needs a
+    /// parent.
+    /// </summary>
+    IEnumerator AnimationRoutine() {
+        anim.Play("SlideOutAnimation");
+        yield return new WaitForSeconds(0.5f);
+        gameObject.transform.parent.gameObject.SetActive(false);
+    }
+}
