@@ -26,6 +26,8 @@ public class CoinManager {
 		CoinUpdated = true;
 	}
 	public void AddCoins(int c){
+		int balance = GameServer.Instance.AddCoins (AccountController.Instance.uuId, c);
+		OnComplete (new MessageResult { error = balance < 0, amount = balance });
 	}
 	void OnComplete(MessageResult msg){
 		// A null or error reply leaves the balance unchanged.

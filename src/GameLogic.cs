@@ -289,7 +289,7 @@ public class GameLogic : MonoBehaviour
 
         // The round-count choices store 2, 3 or 4 as MaxScore. Anything under 50 is read as
         // "rounds to win" rather than points.
-        GameGlobal.ScoreMode = GameGlobal.MaxScore < 50 ? GameGlobal.ScoreModes.ROUNDS : GameGlobal.ScoreModes.POINT;
+        GameGlobal.ScoreMode = GameGlobal.MaxScore < 50 ? GameGlobal.ScoreModes.ROUND : GameGlobal.ScoreModes.POINT;
 
         SaveGameGlobalPrefs();
 
@@ -305,7 +305,7 @@ public class GameLogic : MonoBehaviour
         PlayerPrefs.SetInt("NumberOfPlayers", GameGlobal.NumberOfPlayers);
         PlayerPrefs.SetInt("CPULevel", GameGlobal.CPULevel == GameGlobal.CPULevels.BEGINNER ? 0 : 1);
         PlayerPrefs.SetInt("GameMode", GameGlobal.GameMode == GameGlobal.GameModes.DRAW ? 0 : 1);
-        PlayerPrefs.SetInt("ScoreMode", GameGlobal.ScoreMode == GameGlobal.ScoreModes.ROUNDS ? 0 : 1);
+        PlayerPrefs.SetInt("ScoreMode", GameGlobal.ScoreMode == GameGlobal.ScoreModes.ROUND ? 0 : 1);
     }
 
     /// <summary>
@@ -2469,7 +2469,7 @@ public class GameLogic : MonoBehaviour
             // points.
             if (opponentPipCount > myPipCount)
             {
-                if (scoreMode == GameGlobal.ScoreModes.ROUNDS)
+                if (scoreMode == GameGlobal.ScoreModes.ROUND)
                 {
                     myScore += 1;
                 }
@@ -2481,7 +2481,7 @@ public class GameLogic : MonoBehaviour
             }
             else if (opponentPipCount < myPipCount)
             {
-                if (GameGlobal.ScoreMode == GameGlobal.ScoreModes.ROUNDS)
+                if (GameGlobal.ScoreMode == GameGlobal.ScoreModes.ROUND)
                 {
                     opponentScore += 1;
                 }
@@ -2493,7 +2493,7 @@ public class GameLogic : MonoBehaviour
             }
             else if (myTiles.Count == 0)
             {
-                if (GameGlobal.ScoreMode == GameGlobal.ScoreModes.ROUNDS)
+                if (GameGlobal.ScoreMode == GameGlobal.ScoreModes.ROUND)
                 {
                     myScore += 10;
                 }
@@ -2501,7 +2501,7 @@ public class GameLogic : MonoBehaviour
             }
             else if (opponentTiles.Count == 0)
             {
-                if (GameGlobal.ScoreMode == GameGlobal.ScoreModes.ROUNDS)
+                if (GameGlobal.ScoreMode == GameGlobal.ScoreModes.ROUND)
                 {
                     opponentScore += 10;
                 }
