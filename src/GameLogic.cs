@@ -424,6 +424,18 @@ public class GameLogic : MonoBehaviour
     }
 
     /// <summary>
+    /// MenuScene's "load game" opens this scene with IsLoadGame set, and the saved game resumes.
+    /// </summary>
+    private void Start()
+    {
+        if (GameGlobal.IsLoadGame)
+        {
+            InitGame();
+            LoadGame();
+        }
+    }
+
+    /// <summary>
     /// Update runs one state step per frame. Several states hand off to the next only on a later
     /// frame.
     /// </summary>
@@ -3245,6 +3257,8 @@ public class GameLogic : MonoBehaviour
             }
         }
 
+        messageText.text = msg;
+        messageText.color = color;
         Debug.Log(msg);
     }
 
@@ -3287,7 +3301,29 @@ public class GameLogic : MonoBehaviour
             modalText.text = LanguageManager.Instance.GetString(msg);
         }
 
+        BindDialogButton(okButton, okAction);
+        BindDialogButton(yesButton, yesAction);
+        BindDialogButton(noButton, noAction);
+        BindDialogButton(cancelButton, cancelAction);
         modalDialog.SetActive(true);
+    }
+
+    /// <summary>
+    /// A dialog button shows only with its action. Its click clears the trigger first, so a
+    /// dialog answered by button leaves no action behind on the trigger.
+    /// </summary>
+    private void BindDialogButton(Button button, UnityAction action)
+    {
+        button.onClick.RemoveAllListeners();
+        button.gameObject.SetActive(action != null);
+        if (action != null)
+        {
+            button.onClick.AddListener(delegate
+            {
+                triggerAction = null;
+                action();
+            });
+        }
     }
 
     private void OnClickOKYes()
@@ -3614,6 +3650,7 @@ public class GameLogic : MonoBehaviour
             valueLast = sg.valueLast;
 
             CreateTiles();
+            InitTiles();
 
             foreach (SerializableTile t in sg.myTiles)
             {
@@ -3652,12 +3689,13 @@ public class GameLogic : MonoBehaviour
 
             }
 
-            // An empty saved boneyard means the deal was finished. Leftover local tiles are
-            // destroyed and the first-round opening is skipped.
+            // An empty saved boneyard means the deal was finished. Leftover local tiles leave
+            // play, hidden as CleanBoneyard leaves them for the next deal, and the first-round
+            // opening is skipped.
             if (sg.boneyardTiles.Count == 0)
             {
                 foreach (GameObject t in tiles)
-                    Destroy(t);
+                    t.SetActive(false);
 
                 isFirstRound = false;
                 tiles.Clear();
@@ -3682,6 +3720,10 @@ public class GameLogic : MonoBehaviour
             myTurn = true;
             status = GameStatus.PLAYING;
             canMove = true;
+            // Play resumes as after the deal: the boneyard hidden, the menu closed, hands on.
+            isPlaying = true;
+            HideDrawTiles();
+            ToggleMenu();
         }
         else
         {

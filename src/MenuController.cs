@@ -505,6 +505,8 @@ public class MenuController : MonoBehaviour
 
     public void OnLoadGameClick()
     {
+        // The options the saved game was started with, saved when it started.
+        LoadGameGlobalPrefs();
         GameGlobal.IsLoadGame = true;
         SceneManager.LoadScene("GameScene");
     }
