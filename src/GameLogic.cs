@@ -3157,9 +3157,9 @@ public class GameLogic : MonoBehaviour
         {
             if (!HasTile(myTiles))
             {
-                // In BLOCK, a player with no playable tile passes and the turn goes to the
-                // opponent after the dialog.
-                if (gameMode == GameGlobal.GameModes.BLOCK)
+                // In BLOCK, or in DRAW with the boneyard empty, a player with no playable tile
+                // passes and the turn goes to the opponent after the dialog.
+                if (gameMode == GameGlobal.GameModes.BLOCK || tiles.Count == 0)
                 {
                     endPlayed = EndPlayed.NONE;
                     status = GameStatus.IDLE;
