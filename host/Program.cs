@@ -209,7 +209,7 @@ public static class Program
             string state = toggle != null ? (toggle.isOn ? " [on]" : " [off]") : button != null ? (button.interactable ? " [button]" : " [button, disabled]") : "";
             bool container = child.childCount > 0 && toggle == null && button == null;
             text = container || text == g.name ? null : text;
-            if (container || !string.IsNullOrEmpty(text) || state != "")
+            if (container || !string.IsNullOrEmpty(text) || state != "" || g.name.EndsWith("Panel"))
             {
                 lines.Add(indent + g.name + (string.IsNullOrEmpty(text) ? "" : ": " + text) + state);
             }

@@ -14,5 +14,6 @@ public class DeviceManager : MonoBehaviour {
 	}
 	public void SendInvite(){
 		string body = LanguageManager.Instance.GetString ("play invitation");
+		Application.OpenURL ("sms:?body=" + System.Uri.EscapeDataString (body));
 	}
 }

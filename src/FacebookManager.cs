@@ -23,31 +23,41 @@ public class FacebookManager
 	}
 	public string GetAccessToken()
 	{
-		// As written, the token is always empty and IsInitialized and IsLoggedIn always return
-		// false.
+		// No login is ever granted here, so there is no token.
 		return "";
 	}
 
 	public void Init()
 	{
+		FacebookSdk.Init (OnInitComplete);
 	}
 	public bool IsInitialized{
-		get{ return false; }
+		get{ return FacebookSdk.IsInitialized; }
 	}
-	public bool IsLoggedIn {
-		get{ return false; }
-	}
+	/// <summary>
+	/// True once the SDK has answered a login, refused ones too; IsLoggedInError tells which.
+	/// </summary>
+	public bool IsLoggedIn { get; private set; }
 	private void OnInitComplete(){
 		Debug.Log ("FB Initialized");
 	}
 	public bool IsLoggedInError{ get; set; }
 	public void Login() {
+		FacebookSdk.LogIn (OnLoginResult);
+	}
+	private void OnLoginResult(string error){
+		IsLoggedInError = error != null;
+		IsLoggedIn = true;
 	}
 
 	public void LogOut() {
+		FacebookSdk.LogOut ();
+		IsLoggedIn = false;
 	}
 	public void Invite(){
+		FacebookSdk.AppInvite (appLink, previewImgLink);
 	}
 	public void Share(string title, string desc){
+		FacebookSdk.ShareLink (title, desc, shareImgLink);
 	}
 }

@@ -85,6 +85,7 @@ public class MenuController : MonoBehaviour
         {
 
             StoreController.Instance.Init();
+            FacebookManager.Instance.Init();
         }
         catch (System.Exception ex)
         {
@@ -1072,7 +1073,7 @@ public class MenuController : MonoBehaviour
             }
             else
             {
-                StartStandBy("please wait", 3);
+                StartCoroutine(StartStandBy("please wait", 3));
                 StartCoroutine(LoadingFriends());
             }
 

@@ -28,6 +28,6 @@ public class ProgressBarBehaviour : MonoBehaviour
     }
 
     public void UpdateProgress(int v) {
-        
+        Value = v * 100 / MaxValue;
     }
 }

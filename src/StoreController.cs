@@ -33,27 +33,42 @@ public class StoreController
 
     #region Public Methods
     public void Init() {
-
+        AppStore.Initialize(new[] { DOMICOINS_500, DOMICOINS_2000, DOMICOINS_8000 });
 	}
 
     bool IsInitialized()
     {
-        return false;
+        return AppStore.IsInitialized;
     }
 
     public void Buy500Coins()
     {
-
+        Buy(DOMICOINS_500);
     }
 
     public void Buy2000Coins()
     {
-
+        Buy(DOMICOINS_2000);
     }
 
     public void Buy8000Coins()
     {
+        Buy(DOMICOINS_8000);
+    }
 
+    void Buy(string productId)
+    {
+        if (IsInitialized())
+            AppStore.Purchase(productId, OnPurchase);
+    }
+
+    /// <summary>
+    /// Only a paid purchase adds its pack's coins.
+    /// </summary>
+    void OnPurchase(string productId, bool paid)
+    {
+        if (paid)
+            CoinManager.Instance.AddCoins(productId == DOMICOINS_500 ? 500 : productId == DOMICOINS_2000 ? 2000 : 8000);
     }
     #endregion
 }

@@ -21,5 +21,7 @@ public class UserManager : MonoBehaviour
 
     public void GetUserInformation()
     {
+        userName = AccountController.Instance.UserName;
+        userId = AccountController.Instance.UserId;
     }
 }

@@ -5,8 +5,6 @@ public class FacebookSdk
 {
     public static bool IsInitialized { get; private set; }
 
-    public static bool IsLoggedIn => false;
-
     public static void Init(Action onInitComplete)
     {
         IsInitialized = true;

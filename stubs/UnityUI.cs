@@ -91,13 +91,24 @@ namespace UnityEngine.UI
 
     public class ToggleGroup : Behaviour
     {
+        internal List<Toggle> toggles = new List<Toggle>();
     }
 
     // Turning a toggle on turns off the others of its group, as a scene's toggle group does.
     public class Toggle : Selectable
     {
-        public ToggleGroup group;
+        private ToggleGroup _group;
         private bool _isOn;
+
+        public ToggleGroup group
+        {
+            get { return _group; }
+            set
+            {
+                _group = value;
+                value.toggles.Add(this);
+            }
+        }
 
         public bool isOn
         {
@@ -107,7 +118,7 @@ namespace UnityEngine.UI
                 _isOn = value;
                 if (value && group != null)
                 {
-                    foreach (Toggle t in Object.FindObjectsOfType(typeof(Toggle)).Cast<Toggle>().Where(t => t != this && t.group == group))
+                    foreach (Toggle t in group.toggles.Where(t => t != this))
                     {
                         t._isOn = false;
                     }
