@@ -66,6 +66,49 @@ public class ChallengeManager : MonoBehaviour {
 		}
 	}
 	private void RegisterListeners(){
+		GameServer.Instance.MessageListener = OnServerMessage;
+	}
+	/// <summary>
+	/// Routes a message the server pushes to the callback registered for it, or to the invite count.
+	/// </summary>
+	private void OnServerMessage(GameServer.Message msg){
+		switch (msg.type) {
+		case "MatchFound":
+			if (matchFoundCallback != null)
+				matchFoundCallback (msg.playerId, msg.opponentId);
+			break;
+		case "MatchNotFound":
+			if (matchNotFoundCallback != null)
+				matchNotFoundCallback ();
+			break;
+		case "ChallengeIssued":
+			ShowChallengeInvitesCount ();
+			break;
+		case "ChallengeStarted":
+			if (challengeStartedCallback != null)
+				challengeStartedCallback (msg.challengeId, msg.opponentId);
+			break;
+		case "ChallengeTurnTaken":
+			if (turnTakenCallback != null)
+				turnTakenCallback (msg.challengeId, GetGameData (msg.challengeId));
+			break;
+		case "ChallengeWon":
+		case "ChallengeLost":
+			if (completeCallback != null)
+				completeCallback (msg.challengeId, GetGameData (msg.challengeId));
+			break;
+		case "ChallengeDeclined":
+			if (declineCallback != null)
+				declineCallback (msg.challengeId);
+			break;
+		}
+	}
+	/// <summary>
+	/// The game data last sent for the challenge, or null when none was.
+	/// </summary>
+	private SerializableGameData GetGameData(string challengeId){
+		GameServer.Challenge c = GameServer.Instance.GetChallenge (challengeId);
+		return c == null || string.IsNullOrEmpty (c.gameData) ? null : JsonUtility.FromJson<SerializableGameData> (c.gameData);
 	}
 	/// <summary>
 	/// Only one found/not-found pair is kept; registering again replaces the earlier pair.
@@ -78,8 +121,11 @@ public class ChallengeManager : MonoBehaviour {
 		quickChallengeCreated = false;
 		quickChallengeCancel = false;
 		quickMatchJoin = false;
+		bool asked = GameServer.Instance.FindMatch (AccountController.Instance.uuId);
+		OnComplete (!asked);
 	}
 	public void CancelMatch(){
+		GameServer.Instance.CancelMatch (AccountController.Instance.uuId);
 	}
 	public void RegisterRollbackTurn(Action callback){
 		this.rollbackTurnCallback = callback;
@@ -106,14 +152,44 @@ public class ChallengeManager : MonoBehaviour {
 	public void CreateQuickChallenge(string id, string displayName){
 		quickChallengeCreated = false;
 		new List<string> ().Add (id);
+		quickChallengeCreated = CreateChallenge (id, "", displayName, null) == null;
+		quickChallengeCancel = !quickChallengeCreated;
 	}
 	public void ChallengeUser(string id, string facebookId, string displayName, Texture2D picture, bool isOnline){
 		new List<string> ().Add (id);
+		string reason = CreateChallenge (id, facebookId, displayName, picture);
+		if (reason == null) {
+			FriendManager.instance.ChallengedPlayerId = id;
+			FriendManager.instance.ChallengeCreated = true;
+		} else {
+			FriendManager.instance.CancelReason = reason;
+			FriendManager.instance.InviteCancelled = true;
+		}
+	}
+	/// <summary>
+	/// Challenges the player with GameGlobal's options and stake; null when made, else the server's reason.
+	/// </summary>
+	private string CreateChallenge(string id, string facebookId, string displayName, Texture2D picture){
+		string reason;
+		GameServer.Challenge c = GameServer.Instance.CreateChallenge (AccountController.Instance.uuId, id, (int)GameGlobal.MaxDouble, GameGlobal.MaxScore, (int)GameGlobal.GameMode, GameGlobal.BidAmount, out reason);
+		if (c != null) {
+			CurrentChallengeId = c.id;
+			CurrentOpponent = new GameUser (id, facebookId, displayName, picture);
+		}
+		return reason;
 	}
 	public void AcceptChallenge(string challengeId, string id, string facebookId, string displayName, string nextPlayer, Texture2D picture, int maxScore, int maxDouble, GameGlobal.GameModes gameMode, int bid){
 		// challengeDialog is only assigned by OpenChallenges, so the panel must be open and not
 		// yet destroyed when this runs.
 		challengeDialog.GetComponent<ChallengePanelBehaviour> ().waitPanel.SetActive (true);
+		if (GameServer.Instance.AcceptChallenge (challengeId, AccountController.Instance.uuId)) {
+			GameGlobal.GameMode = gameMode;
+			GameGlobal.BidAmount = bid;
+			Play (GetGameData (challengeId), challengeId, id, facebookId, displayName, picture, maxDouble, maxScore);
+		} else {
+			challengeDialog.GetComponent<ChallengePanelBehaviour> ().waitPanel.SetActive (false);
+			Debug.Log ("Challenge not accepted: " + challengeId);
+		}
 	}
 	/// <summary>
 	/// Outside GameScene this stores the opponent and settings and loads the scene. Inside
@@ -153,12 +229,22 @@ public class ChallengeManager : MonoBehaviour {
 		}
 	}
 	public void NextTurn(SerializableGameData sg, string challengeId){
+		bool taken = GameServer.Instance.TakeTurn (challengeId, AccountController.Instance.uuId, JsonUtility.ToJson (sg));
+		CurrentStatus = taken ? ChallengeStatus.TURNTAKEN : ChallengeStatus.ERROR;
 	}
 	public void WithdrawChallenge(string challengeId){
+		bool withdrawn = GameServer.Instance.WithdrawChallenge (challengeId, AccountController.Instance.uuId);
+		CurrentStatus = withdrawn ? ChallengeStatus.COMPLETE : ChallengeStatus.ERROR;
 	}
 	public void CompleteChallenge(SerializableGameData sg, string challengeId, string winner){
+		EndChallenge (sg, challengeId, winner);
 	}
 	public void CancelChallenge(SerializableGameData sg, string challengeId, string winner){
+		EndChallenge (sg, challengeId, winner);
+	}
+	private void EndChallenge(SerializableGameData sg, string challengeId, string winner){
+		bool ended = GameServer.Instance.EndChallenge (challengeId, AccountController.Instance.uuId, winner, JsonUtility.ToJson (sg));
+		CurrentStatus = ended ? ChallengeStatus.COMPLETE : ChallengeStatus.ERROR;
 	}
 	public void OpenChallenges(){
 		// Each call creates a new panel. An object tagged "Canvas" must exist, or the lookup gives
@@ -181,6 +267,8 @@ public class ChallengeManager : MonoBehaviour {
 		ShowChallengeInvitesCount ();
 	}
 	public void ShowChallengeInvitesCount(){
+		newNotifications = GameServer.Instance.ListChallenges (AccountController.Instance.uuId, "ISSUED").Count;
+		ShowNotification ();
 	}
 	public void GetChallengeInvites(){
 		// Destroy takes effect at frame end, so the list is cleared now to drop the references at
@@ -188,10 +276,35 @@ public class ChallengeManager : MonoBehaviour {
 		for (int i = 0; i < gameInvites.Count; i++)
 			Destroy (gameInvites [i]);
 		gameInvites.Clear ();
+		foreach (GameServer.Challenge c in GameServer.Instance.ListChallenges (AccountController.Instance.uuId, "ISSUED")) {
+			GameServer.Challenge challenge = c;
+			string challenger = GameServer.Instance.GetPlayer (c.challengerId).displayName;
+			GameObject row = Instantiate (invitePrefab);
+			row.transform.SetParent (inviteList.transform, false);
+			row.GetComponentInChildren<Text> ().text = challenger;
+			row.GetComponentInChildren<Button> ().onClick.AddListener (() => AcceptChallenge (challenge.id, challenge.challengerId, "", challenger, challenge.nextPlayer, null, challenge.maxScore, challenge.maxDouble, (GameGlobal.GameModes)challenge.gameMode, challenge.bid));
+			gameInvites.Add (row);
+		}
 	}
 	public void GetRunningChallenges(){
 		for (int i = 0; i < runningGames.Count; i++)
 			Destroy (runningGames [i]);
 		runningGames.Clear ();
+		foreach (GameServer.Challenge c in GameServer.Instance.ListChallenges (AccountController.Instance.uuId, "RUNNING")) {
+			GameObject row = Instantiate (runningPrefab);
+			row.transform.SetParent (runningList.transform, false);
+			ChallengeRunEntry entry = row.GetComponent<ChallengeRunEntry> ();
+			entry.challengeId = c.id;
+			entry.turnStatus = c.nextPlayer;
+			entry.gameData = GetGameData (c.id);
+			entry.maxDouble = c.maxDouble;
+			entry.maxScore = c.maxScore;
+			foreach (string playerId in new [] { c.challengerId, c.challengedId }) {
+				entry.playerIds.Add (playerId);
+				entry.playerNames.Add (GameServer.Instance.GetPlayer (playerId).displayName);
+				entry.facebookIds.Add ("");
+			}
+			runningGames.Add (row);
+		}
 	}
 }

@@ -10,6 +10,7 @@ public class ChallengePanelBehaviour : MonoBehaviour {
 	void Start () {
 		// This needs ChallengeManager.instance, which is set in that manager's Awake.
 		ChallengeManager.instance.GetChallengeInvites ();
+		ChallengeManager.instance.GetRunningChallenges ();
 	}
 
 	public void Close(){

@@ -711,6 +711,7 @@ public class MenuController : MonoBehaviour
             return;
         }
         friendsPanel.SetActive(true);
+        StartCoroutine(WaitForChallenge());
     }
 
     public void FriendFoundCallback(string playerId, string displayName)

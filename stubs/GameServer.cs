@@ -47,12 +47,14 @@ public class GameServer
     {
         public List<Player> players = new List<Player>();
         public List<Challenge> challenges = new List<Challenge>();
+        public List<Message> pending = new List<Message>();
     }
 
     private static GameServer instance;
     private static readonly JsonSerializerOptions options = new JsonSerializerOptions { IncludeFields = true };
     private Data data;
     private List<string> matchQueue = new List<string>();
+    private string session;
 
     // The client's one listener for pushed messages; setting it replaces the last.
     public Action<Message> MessageListener;
@@ -93,9 +95,36 @@ public class GameServer
         File.WriteAllText(FilePath, JsonSerializer.Serialize(data, options));
     }
 
+    // The logged-in player gets a message at once; any other player when they next log in.
     private void Send(string type, string playerId, string challengeId = null, string opponentId = null)
     {
-        MessageListener?.Invoke(new Message { type = type, playerId = playerId, challengeId = challengeId, opponentId = opponentId });
+        Message m = new Message { type = type, playerId = playerId, challengeId = challengeId, opponentId = opponentId };
+        if (playerId == session)
+        {
+            MessageListener?.Invoke(m);
+            return;
+        }
+        data.pending.Add(m);
+        Save();
+    }
+
+    // Starts the player's session; the messages kept for them arrive at the end of the frame.
+    private Player Login(Player p)
+    {
+        if (p != null)
+        {
+            session = p.id;
+            Engine.After(0, () =>
+            {
+                foreach (Message m in data.pending.Where(x => x.playerId == session).ToList())
+                {
+                    data.pending.Remove(m);
+                    MessageListener?.Invoke(m);
+                }
+                Save();
+            });
+        }
+        return p;
     }
 
     public Player GetPlayer(string playerId)
@@ -120,7 +149,7 @@ public class GameServer
             p.guestId = guestId;
             Save();
         }
-        return p;
+        return Login(p);
     }
 
     // Null when the address is already taken.
@@ -134,13 +163,13 @@ public class GameServer
         p.email = email;
         p.password = password;
         Save();
-        return p;
+        return Login(p);
     }
 
     // Null when the address is unknown or the password wrong.
     public Player LoginWithEmail(string email, string password)
     {
-        return data.players.FirstOrDefault(x => x.email == email && x.password == password);
+        return Login(data.players.FirstOrDefault(x => x.email == email && x.password == password));
     }
 
     // No sign-in service can be reached here, so every Facebook login is refused.
@@ -152,6 +181,10 @@ public class GameServer
     public bool LogOff(string playerId)
     {
         matchQueue.Remove(playerId);
+        if (session == playerId)
+        {
+            session = null;
+        }
         return true;
     }
 
@@ -234,7 +267,7 @@ public class GameServer
     {
         Player challenger = GetPlayer(challengerId);
         Player challenged = GetPlayer(challengedId);
-        reason = challenger == null || challenged == null ? "unknown player" : challenger.coins < bid || challenged.coins < bid ? "insufficient coins" : null;
+        reason = challenger == null || challenged == null ? "The player is unknown" : challenger.coins < bid || challenged.coins < bid ? "Not enough coins for the stake" : null;
         if (reason != null)
         {
             return null;
