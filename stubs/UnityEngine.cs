@@ -332,11 +332,7 @@ namespace UnityEngine
         }
     }
 
-    public class Texture : Object
-    {
-    }
-
-    public class Texture2D : Texture
+    public class Texture2D : Object
     {
     }
 
@@ -473,7 +469,6 @@ namespace UnityEngine
     public static class Time
     {
         public static float deltaTime => 1f / 60f;
-        public static float time => Engine.time;
     }
 
     public static class Random
@@ -488,11 +483,6 @@ namespace UnityEngine
         public static int Range(int min, int max)
         {
             return max <= min ? min : rng.Next(min, max);
-        }
-
-        public static float Range(float min, float max)
-        {
-            return min + (float)rng.NextDouble() * (max - min);
         }
     }
 

@@ -80,11 +80,6 @@ namespace UnityEngine
         {
             return Euler(e.x, e.y, e.z);
         }
-
-        public static bool operator ==(Quaternion a, Quaternion b) => a.euler == b.euler;
-        public static bool operator !=(Quaternion a, Quaternion b) => !(a == b);
-        public override bool Equals(object o) => o is Quaternion q && this == q;
-        public override int GetHashCode() => euler.GetHashCode();
     }
 
     public struct Color

@@ -36,8 +36,6 @@ namespace UnityEngine.Events
             listeners.Clear();
         }
 
-        public int ListenerCount => listeners.Count;
-
         public void Invoke()
         {
             foreach (UnityAction call in listeners.ToList())
@@ -72,7 +70,6 @@ namespace UnityEngine.UI
 
     public class RawImage : Graphic
     {
-        public Texture texture;
     }
 
     public class Selectable : Behaviour
