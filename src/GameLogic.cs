@@ -299,7 +299,7 @@ public class GameLogic : MonoBehaviour
     private void SaveGameGlobalPrefs()
     {
         // These keys store small integers: DRAW is 0 and BLOCK is 1; BEGINNER is 0 and ADVANCE is
-        // 1; ROUNDS is 0 and POINT is 1. A reader of these prefs must use the same mapping.
+        // 1; ROUND is 0 and POINT is 1. A reader of these prefs must use the same mapping.
         PlayerPrefs.SetInt("MaxDouble", (int)GameGlobal.MaxDouble);
         PlayerPrefs.SetInt("MaxScore", GameGlobal.MaxScore);
         PlayerPrefs.SetInt("NumberOfPlayers", GameGlobal.NumberOfPlayers);
@@ -2477,7 +2477,7 @@ public class GameLogic : MonoBehaviour
             Debug.Log(opponentPipCount + "," + myPipCount);
 
             // The hand with fewer pips wins the round. In POINT mode the winner scores the loser's
-            // pips, and in ROUNDS mode 1. Example: my 5 against the opponent's 12 gives me 12
+            // pips, and in ROUND mode 1. Example: my 5 against the opponent's 12 gives me 12
             // points.
             if (opponentPipCount > myPipCount)
             {

@@ -317,6 +317,10 @@ public class TableTests : GameTest
         Assert.Null(Find("menuObject"));
         Assert.True(Tiles("myTiles")[0].GetComponent<VRTK_InteractableObject>().isGrabbable);
         Assert.Equal(GameStatus.IDLE, logic.status);
+        // The tiles out of play are hidden, kept for the next deal.
+        List<GameObject> rest = Tiles("tileObjets").Except(Tiles("myTiles")).Except(Tiles("opponentTiles")).Except(Tiles("tableTiles")).ToList();
+        Assert.Equal(55 - 20, rest.Count);
+        Assert.All(rest, t => Assert.True(t && !t.activeSelf));
     }
 
     [Fact]
