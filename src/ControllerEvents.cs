@@ -33,6 +33,16 @@ public class ControllerEvents : MonoBehaviour
         GetComponent<VRTK_Pointer>().enabled = true;
     }
 
+    private void OnDisable()
+    {
+        // The handlers come off again, so the next OnEnable does not add them twice.
+        GetComponent<VRTK_InteractGrab>().ControllerStartGrabInteractableObject -= new ObjectInteractEventHandler(StartGrabInteractableObject);
+        GetComponent<VRTK_InteractGrab>().ControllerUngrabInteractableObject -= new ObjectInteractEventHandler(UngrabInteractableObject);
+        GetComponent<VRTK_ControllerEvents>().TriggerPressed -= new ControllerInteractionEventHandler(DoTriggerPressed);
+        GetComponent<VRTK_ControllerEvents>().TriggerReleased -= new ControllerInteractionEventHandler(DoTriggerReleased);
+        GetComponent<VRTK_ControllerEvents>().StartMenuPressed -= new ControllerInteractionEventHandler(OnStartMenuPressed);
+    }
+
     private void OnStartMenuPressed(object sender, ControllerInteractionEventArgs e)
     {
         // Only the left controller's menu button toggles the menu; the right one is ignored.

@@ -115,7 +115,7 @@ namespace UnityEngine
             {
                 return;
             }
-            foreach (Behaviour b in Tree(g).Where(o => o.activeSelf).SelectMany(o => o.components).OfType<Behaviour>().ToList())
+            foreach (Behaviour b in Tree(g).Where(o => o == g || o.activeSelf).SelectMany(o => o.components).OfType<Behaviour>().ToList())
             {
                 if (now)
                 {

@@ -344,6 +344,10 @@ public class TableTests : GameTest
 
         Open();
         Deal();
+        // A controller turned off and on again still answers each press once.
+        GameObject left = Find("leftHandPointer");
+        left.SetActive(false);
+        left.SetActive(true);
         Run("menu");
         Assert.NotNull(Find("menuObject"));
         Assert.False(Tiles("myTiles")[0].GetComponent<VRTK_InteractableObject>().isGrabbable);
