@@ -1492,6 +1492,7 @@ public class GameLogic : MonoBehaviour
     private void FinishMatch(bool iWin)
     {
         completeSent = true;
+        gameOver = true;
 
         // A challenge still waiting for acceptance is withdrawn rather than completed or
         // cancelled.
@@ -2357,7 +2358,7 @@ public class GameLogic : MonoBehaviour
             TileBehaviour tb = t.GetComponent<TileBehaviour>();
             // A double replaces the current pick only if its value appears on more tiles of the
             // hand than the pick's value. The first double wins a tie.
-            if (tb.SideValue1 == tb.SideValue2 && tb.SideValue1 > tileCount)
+            if (tb.SideValue1 == tb.SideValue2)
             {
                 int countAux = CountTilesWithValue(tileList, tb.SideValue1);
                 if (countAux > tileCount)

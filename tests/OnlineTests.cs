@@ -181,5 +181,20 @@ public class OnlineTests : GameTest
         Assert.Equal(40, GameServer.Instance.GetPlayer(ann).coins);
         manager.CancelChallenge(new SerializableGameData(), c.id, bob);
         Assert.Equal(ChallengeStatus.ERROR, manager.CurrentStatus);
+
+        // A won match is reported once while its dialog stays open, and confirming it leads to the menu.
+        c = GameServer.Instance.CreateChallenge(bob, ann, 6, 50, 0, 10, out _);
+        GameServer.Instance.AcceptChallenge(c.id, ann);
+        Start("GameScene");
+        GameLogic logic = Find("GameLogicObject").GetComponent<GameLogic>();
+        Set(logic, "isPlayingWithCPU", false);
+        Set(logic, "challengeId", c.id);
+        Set(logic, "myTurn", true);
+        Set(logic, "myScore", 60);
+        logic.status = GameStatus.WIN;
+        Frames(3);
+        Assert.Equal(ChallengeStatus.COMPLETE, manager.CurrentStatus);
+        Run("trigger", "frames 2");
+        Assert.Equal("MenuScene", Engine.ActiveScene);
     }
 }
