@@ -145,8 +145,8 @@ public class MenuController : MonoBehaviour
 
     /// <summary>
     /// A null user means no server reply and an error flag means a rejected login; both drop to
-    /// Offline. afterLoginCallback runs only on success, and it is kept, so a later successful
-    /// login runs it again.
+    /// Offline. afterLoginCallback runs only on success, and only once: it is cleared after it
+    /// runs.
     /// </summary>
     void OnLoginComplete(UserAccount user)
     {
@@ -158,6 +158,7 @@ public class MenuController : MonoBehaviour
                 ChallengeManager.instance.ShowNotification();
                 if (afterLoginCallback != null)
                     afterLoginCallback();
+                afterLoginCallback = null;
             }
             else
             {
@@ -726,6 +727,8 @@ public class MenuController : MonoBehaviour
         else
         {
             friendDisplayNameText.text = LanguageManager.Instance.GetString("Friend Not found");
+            friendPlayerId = "";
+            addFriendButton.interactable = false;
         }
     }
 

@@ -203,6 +203,12 @@ public class MenuTests : GameTest
 
         Run("click MenuController OnStoreClick", "click MenuController OnCloseStoreClick");
         Assert.False(Open("storePanel"));
+
+        // A later login from the status button does not open the store again.
+        Run("click userStatusButton");
+        Register("ann@example.com", "pw", "Ann");
+        Assert.Equal(AccountController.UserTypes.Email, AccountController.Instance.UserType);
+        Assert.False(Open("storePanel"));
     }
 
     [Fact]
