@@ -49,8 +49,8 @@ public class ChallengeManager : MonoBehaviour {
 	public void ResetNotifications(){
 		newNotifications = 0;
 		if (notificationCircle != null) {
-			notificationCircle.SetActive (false);
 			notificationCircle.GetComponentInChildren<Text> ().text = "0";
+			notificationCircle.SetActive (false);
 		}
 	}
 	public void ShowNotification(){

@@ -11,7 +11,8 @@ public class SensitivityBehaviour : MonoBehaviour
     /// </summary>
     void Awake()
     {
-        float screenDPI = Screen.dpi;
+        // An unknown density reads 0 and is taken as the reference one.
+        float screenDPI = Screen.dpi > 0 ? Screen.dpi : referenceDPI;
         EventSystem es = GetComponent<EventSystem>();
         if (es)
         {

@@ -7,15 +7,12 @@ public class SlideBehaviour : MonoBehaviour
 
     private Animator anim;
 
-    // Start is called before the first frame update
-    void Start()
+    // Awake runs before the first OnEnable, so the first slide-in plays too.
+    void Awake()
     {
         anim = GetComponent<Animator>();
     }
 
-    /// <summary>
-    /// On the first enable this runs before Start, so anim is still null and nothing plays.
-    /// </summary>
     public void OnEnable() {
         SlideIn();
     }
