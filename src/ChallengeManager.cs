@@ -151,12 +151,10 @@ public class ChallengeManager : MonoBehaviour {
 	}
 	public void CreateQuickChallenge(string id, string displayName){
 		quickChallengeCreated = false;
-		new List<string> ().Add (id);
 		quickChallengeCreated = CreateChallenge (id, "", displayName, null) == null;
 		quickChallengeCancel = !quickChallengeCreated;
 	}
 	public void ChallengeUser(string id, string facebookId, string displayName, Texture2D picture, bool isOnline){
-		new List<string> ().Add (id);
 		string reason = CreateChallenge (id, facebookId, displayName, picture);
 		if (reason == null) {
 			FriendManager.instance.ChallengedPlayerId = id;
@@ -277,12 +275,11 @@ public class ChallengeManager : MonoBehaviour {
 			Destroy (gameInvites [i]);
 		gameInvites.Clear ();
 		foreach (GameServer.Challenge c in GameServer.Instance.ListChallenges (AccountController.Instance.uuId, "ISSUED")) {
-			GameServer.Challenge challenge = c;
 			string challenger = GameServer.Instance.GetPlayer (c.challengerId).displayName;
 			GameObject row = Instantiate (invitePrefab);
 			row.transform.SetParent (inviteList.transform, false);
 			row.GetComponentInChildren<Text> ().text = challenger;
-			row.GetComponentInChildren<Button> ().onClick.AddListener (() => AcceptChallenge (challenge.id, challenge.challengerId, "", challenger, challenge.nextPlayer, null, challenge.maxScore, challenge.maxDouble, (GameGlobal.GameModes)challenge.gameMode, challenge.bid));
+			row.GetComponentInChildren<Button> ().onClick.AddListener (() => AcceptChallenge (c.id, c.challengerId, "", challenger, c.nextPlayer, null, c.maxScore, c.maxDouble, (GameGlobal.GameModes)c.gameMode, c.bid));
 			gameInvites.Add (row);
 		}
 	}
