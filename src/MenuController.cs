@@ -482,16 +482,14 @@ public class MenuController : MonoBehaviour
         GameGlobal.MaxDouble = (GameGlobal.Doubles)PlayerPrefs.GetInt("MaxDouble", 6);
         GameGlobal.MaxScore = PlayerPrefs.GetInt("MaxScore", 50);
         GameGlobal.NumberOfPlayers = PlayerPrefs.GetInt("NumberOfPlayers", 1);
-        // Only a stored 0 maps to enum value 0; any other stored number maps to 1. This matches
+        // Only a stored 0 means BEGINNER; any other stored number means ADVANCE. This matches
         // SaveGameGlobalPrefs, which writes 0 for BEGINNER.
-        GameGlobal.CPULevel = (GameGlobal.CPULevels)(PlayerPrefs.GetInt("CPULevel", 0) == 0 ? 0 : 1);
-        // The stored flag is inverted: a stored 0 (written for DRAW) is cast as enum value 1, and
-        // any other value as 0. This assumes DRAW is the second member of GameModes; reordering
-        // the enum breaks the round trip.
-        GameGlobal.GameMode = (GameGlobal.GameModes)(PlayerPrefs.GetInt("GameMode", 0) == 0 ? 1 : 0);
+        GameGlobal.CPULevel = PlayerPrefs.GetInt("CPULevel", 0) == 0 ? GameGlobal.CPULevels.BEGINNER : GameGlobal.CPULevels.ADVANCE;
+        // A stored 0 (written for DRAW) means DRAW, and any other value BLOCK.
+        GameGlobal.GameMode = PlayerPrefs.GetInt("GameMode", 0) == 0 ? GameGlobal.GameModes.DRAW : GameGlobal.GameModes.BLOCK;
         // Stored 0 means ROUND, matching SaveGameGlobalPrefs. OpenOptions and SetOptions recompute
         // ScoreMode from MaxScore anyway.
-        GameGlobal.ScoreMode = (GameGlobal.ScoreModes)(PlayerPrefs.GetInt("ScoreMode", 0) == 0 ? 0 : 1);
+        GameGlobal.ScoreMode = PlayerPrefs.GetInt("ScoreMode", 0) == 0 ? GameGlobal.ScoreModes.ROUND : GameGlobal.ScoreModes.POINT;
     }
 
     void SaveGameGlobalPrefs()
@@ -971,12 +969,11 @@ public class MenuController : MonoBehaviour
 
 
     /// <summary>
-    /// The 5-coin check equals _quickMatchEntry. GameGlobal is filled before the search so a found
-    /// match starts with the quick-match rules.
+    /// GameGlobal is filled before the search so a found match starts with the quick-match rules.
     /// </summary>
     void ShowQuickMatch()
     {
-        if (CoinManager.Instance.Coins < 5)
+        if (CoinManager.Instance.Coins < _quickMatchEntry)
         {
             StartCoroutine(StartStandBy("insufficient coins buy", 4));
             return;
@@ -989,8 +986,6 @@ public class MenuController : MonoBehaviour
         quickMatchPanel.SetActive(true);
         quickMatchError = false;
         quickMatchStarted = false;
-        Color temp = opponentAvatarIcon.color;
-        opponentAvatarIcon.color = temp;
 
         // Callbacks are registered before the search request so that an immediate result is not
         // lost.
