@@ -186,7 +186,7 @@ public class GameLogic : MonoBehaviour
     List<Vector3> initialTilesPos = new List<Vector3>();
     List<Quaternion> initialTilesRot = new List<Quaternion>();
 
-    private int maxTileCount = 28;
+    private int maxTileCount = DOUBLE_SIX_TILES_COUNT;
     private List<GameObject> myPlaceholders = new List<GameObject>();
     private List<GameObject> frontPlaceholders = new List<GameObject>();
 
@@ -3031,11 +3031,11 @@ public class GameLogic : MonoBehaviour
     /// <summary>
     /// A tile counts once even when both sides carry val, as with a double.
     /// </summary>
-    private int CountTilesWithValue(List<GameObject> l, int val)
+    private int CountTilesWithValue(List<GameObject> tileList, int val)
     {
         int count = 0;
 
-        foreach (GameObject t in l)
+        foreach (GameObject t in tileList)
         {
             TileBehaviour tb = t.GetComponent<TileBehaviour>();
             if (tb.SideValue1 == val || tb.SideValue2 == val)
@@ -3050,10 +3050,10 @@ public class GameLogic : MonoBehaviour
     /// <summary>
     /// The tile is matched by both values in either order.
     /// </summary>
-    private GameObject FindTileInList(List<GameObject> tlist, int val1, int val2)
+    private GameObject FindTileInList(List<GameObject> tileList, int val1, int val2)
     {
         GameObject foundTile = null;
-        foreach (GameObject t in opponentTiles)
+        foreach (GameObject t in tileList)
         {
             TileBehaviour tb = t.GetComponent<TileBehaviour>();
             if ((tb.SideValue1 == val1 && tb.SideValue2 == val2) ||
@@ -3240,7 +3240,7 @@ public class GameLogic : MonoBehaviour
     {
         // The message key is looked up in LanguageManager and given up to two format arguments. An
         // empty par2 means at most one argument is used.
-        if ((par2 != ""))
+        if (par2 != "")
         {
 
             msg = string.Format(LanguageManager.Instance.GetString(msg), par1, par2);
