@@ -163,7 +163,7 @@ public class GameLogic : MonoBehaviour
     private int myScore = 0;
     private int opponentScore = 0;
     private bool playerStart = false;
-    private bool isTight = false;
+    private bool isTie = false;
 
     private string winner;
     private string finalScore;
@@ -873,7 +873,7 @@ public class GameLogic : MonoBehaviour
         myScore = 0;
         opponentScore = 0;
         playerStart = false;
-        isTight = false;
+        isTie = false;
         winner = "";
         finalScore = "";
 
@@ -2524,7 +2524,7 @@ public class GameLogic : MonoBehaviour
             {
                 // Equal pips with both hands holding tiles is a tie. Nobody scores and playerStart
                 // keeps its previous value.
-                isTight = true;
+                isTie = true;
             }
 
             myScoreText.text = myScore.ToString();
@@ -2560,11 +2560,11 @@ public class GameLogic : MonoBehaviour
                 nextStatus = GameStatus.START_ROUND;
                 nextMyTurn = false;
                 canMove = false;
-                string displayToPass = isTight ?
+                string displayToPass = isTie ?
                     LanguageManager.Instance.GetString("tight") : playerStart ? LanguageManager.Instance.GetString("you win round") :
                     LanguageManager.Instance.GetString("opponent wins round");
 
-                isTight = false;
+                isTie = false;
                 // Against the CPU the dialog can end the match. The "no" answer goes to CANCEL.
                 if (isPlayingWithCPU)
                 {
